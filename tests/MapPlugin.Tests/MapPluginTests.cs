@@ -214,6 +214,21 @@ namespace MapPlugin.Tests
         }
 
         [Fact]
+        public void Options_BooleansSavedByTheDialogLoadAgain()
+        {
+            Load();
+            _plugin.SetOption("autoClear", "True");
+            _plugin.SetOption("hideFromMain", "False");
+
+            var reloaded = new MapPluginInstance();
+            reloaded.OnLoad(_client);
+
+            var options = reloaded.GetOptions().ToDictionary(o => o.Key, o => o.CurrentValue);
+            Assert.Equal("True", options["autoClear"]);
+            Assert.Equal("False", options["hideFromMain"]);
+        }
+
+        [Fact]
         public void Input_ThatIsNoMapCommand_IsLeftToTheClient()
         {
             Assert.False(Load().OnInputLine("/say hello"));

@@ -56,11 +56,11 @@ namespace MapPlugin
             _client = client;
             
             var autoClearSaved = _client.GetPluginSetting("autoClear");
-            if (autoClearSaved != null) _autoClear = autoClearSaved == "true";
+            if (autoClearSaved != null) _autoClear = autoClearSaved.Equals("true", StringComparison.OrdinalIgnoreCase);
 
             // Load saved UI settings
             var hideSaved = _client.GetPluginSetting("hideFromMain");
-            if (hideSaved != null) _hideFromMain = hideSaved == "true";
+            if (hideSaved != null) _hideFromMain = hideSaved.Equals("true", StringComparison.OrdinalIgnoreCase);
             
             var windowSaved = _client.GetPluginSetting("window");
             if (!string.IsNullOrEmpty(windowSaved)) _targetWindow = windowSaved;
@@ -72,7 +72,7 @@ namespace MapPlugin
             if (!string.IsNullOrEmpty(textBoxSaved)) _targetTextBox = textBoxSaved;
             
             var useWindowSaved = _client.GetPluginSetting("useWindow");
-            if (useWindowSaved != null) _useWindow = useWindowSaved == "true";
+            if (useWindowSaved != null) _useWindow = useWindowSaved.Equals("true", StringComparison.OrdinalIgnoreCase);
 
             var startTriggersSaved = _client.GetPluginSetting("startTriggers");
             if (!string.IsNullOrEmpty(startTriggersSaved))
@@ -99,7 +99,7 @@ namespace MapPlugin
             }
                 
             var useDashboardSaved = _client.GetPluginSetting("useDashboard");
-            if (useDashboardSaved != null) _useDashboard = useDashboardSaved == "true";
+            if (useDashboardSaved != null) _useDashboard = useDashboardSaved.Equals("true", StringComparison.OrdinalIgnoreCase);
                 
             var thresholdsSaved = _client.GetPluginSetting("thresholds");
             if (!string.IsNullOrEmpty(thresholdsSaved))
