@@ -36,7 +36,7 @@ namespace MapPlugin.Tests
 
         private bool[] Receive(params string[] lines) => lines.Select(l => _plugin.OnReceivedTextLine(l, l)).ToArray();
 
-        private Dictionary<string, string> Options() => _plugin.GetOptions().ToDictionary(o => o.Key, o => o.CurrentValue);
+        private static Dictionary<string, string> Options(MapPluginInstance plugin) => plugin.GetOptions().ToDictionary(o => o.Key, o => o.CurrentValue);
 
         [Fact]
         public void Load_AppliesSavedSettingsAndSendsBanner()
@@ -64,7 +64,7 @@ namespace MapPlugin.Tests
             Assert.Contains("/showme {Current start triggers: TriggerEntry { Text = [[, RequiresEol = False }, TriggerEntry { Text = <<, RequiresEol = False }}", _client.Calls);
             Assert.Contains("/showme {Use '/map hide' to toggle hiding the map in the main terminal. Currently: Showing}", _client.Calls);
             Assert.Contains("/showme {Use '/map clear' to toggle auto-clearing the window for each new map. Currently: ON}", _client.Calls);
-            var options = Options();
+            var options = Options(_plugin);
             Assert.Equal("False", options["useWindow"]);
             Assert.Equal("40:16,60:12,80:10,120:8", options["thresholds"]);
             Assert.Equal("]]\u001Etrue", options["endTriggers"]);
@@ -78,7 +78,7 @@ namespace MapPlugin.Tests
             var plugin = new MapPluginInstance();
             plugin.OnLoad(old);
             Assert.Contains("/window {Map} /fontstretch 2 1", old.Calls);
-            var oldOptions = plugin.GetOptions().ToDictionary(o => o.Key, o => o.CurrentValue);
+            var oldOptions = Options(plugin);
             Assert.Equal("<map>\u001Efalse", oldOptions["startTriggers"]);
             Assert.Equal("</map>\u001Etrue", oldOptions["endTriggers"]);
         }
@@ -141,7 +141,7 @@ namespace MapPlugin.Tests
             Assert.True(Load().OnInputLine(input));
 
             Assert.Equal(saved, _client.Settings[key]);
-            Assert.Equal(saved, Options()[key], ignoreCase: true);
+            Assert.Equal(saved, Options(_plugin)[key], ignoreCase: true);
         }
 
         [Fact]
@@ -200,8 +200,8 @@ namespace MapPlugin.Tests
         public void Options_ReportCurrentValuesAndSetOptionAppliesAndSaves()
         {
             Load();
-            Assert.Equal("Map", Options()["window"]);
-            Assert.Equal("32:18,50:14,80:10,120:8", Options()["thresholds"]);
+            Assert.Equal("Map", Options(_plugin)["window"]);
+            Assert.Equal("32:18,50:14,80:10,120:8", Options(_plugin)["thresholds"]);
 
             _plugin.SetOption("window", "Overview");
             _plugin.SetOption("startTriggers", "[[|<<");
@@ -209,7 +209,7 @@ namespace MapPlugin.Tests
 
             Assert.Equal("Overview", _client.Settings["window"]);
             Assert.Equal("[[|<<", _client.Settings["startTriggers"]);
-            Assert.Equal("[[\u001Efalse\u001F<<\u001Efalse", Options()["startTriggers"]);
+            Assert.Equal("[[\u001Efalse\u001F<<\u001Efalse", Options(_plugin)["startTriggers"]);
             Assert.Contains(_client.Calls, c => c.StartsWith("window Overview: <<"));
         }
 
@@ -223,7 +223,7 @@ namespace MapPlugin.Tests
             var reloaded = new MapPluginInstance();
             reloaded.OnLoad(_client);
 
-            var options = reloaded.GetOptions().ToDictionary(o => o.Key, o => o.CurrentValue);
+            var options = Options(reloaded);
             Assert.Equal("True", options["autoClear"]);
             Assert.Equal("False", options["hideFromMain"]);
         }
