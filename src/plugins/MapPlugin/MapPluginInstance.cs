@@ -453,7 +453,7 @@ namespace MapPlugin
                 _client?.SendText("/showme {+------- Map Size Thresholds -------+}");
                 _client?.SendText("/showme {| Index | Max Chars | Font Size  |}");
                 _client?.SendText("/showme {+-------+-----------+------------+}");
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < _thresholds.Length; i++)
                 {
                     _client?.SendText($"/showme {{|   {i + 1}   |    {_thresholds[i].CharCount.ToString().PadRight(6)} |     {_thresholds[i].FontSize.ToString().PadRight(6)} |}}");
                 }
@@ -464,7 +464,7 @@ namespace MapPlugin
             else
             {
                 // Handle specific size adjustments: /map size1 32 18
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < _thresholds.Length; i++)
                 {
                     string prefix = $"/map size{i + 1} ";
                     if (input.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
