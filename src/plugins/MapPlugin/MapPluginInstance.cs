@@ -503,11 +503,11 @@ namespace MapPlugin
                 var sepIndex = item.IndexOf('\u001E');
                 if (sepIndex >= 0)
                 {
-                    var trimmedText = item.Substring(0, sepIndex);
+                    var text = item.Substring(0, sepIndex);
                     bool requiresEol;
                     if (!bool.TryParse(item.Substring(sepIndex + 1), out requiresEol))
                         requiresEol = defaultEol;
-                    list.Add(new TriggerEntry(trimmedText, requiresEol));
+                    list.Add(new TriggerEntry(text, requiresEol));
                 }
                 else
                 {
