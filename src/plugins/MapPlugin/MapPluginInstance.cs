@@ -248,9 +248,8 @@ namespace MapPlugin
 
                     try
                     {
-                        var firstLine = "";
                         int firstLineEnd = outputMap.IndexOf('\n');
-                        firstLine = firstLineEnd < 0 ? outputMap : outputMap.Substring(0, firstLineEnd);
+                        var firstLine = firstLineEnd < 0 ? outputMap : outputMap.Substring(0, firstLineEnd);
                         int leadSpaces = 0;
                         for (int si = 0; si < firstLine.Length; si++)
                         {
